@@ -18,8 +18,6 @@ using Xceed.FileSystem;
 
 using CP.Windows.Forms;
 using Crownwood.Magic.Controls;
-using Crownwood.Magic.Collections;
-using Crownwood.Magic.Docking;
 using Crownwood.Magic.Menus;
 using Crownwood.Magic.Common;
 
@@ -35,7 +33,7 @@ namespace _S_VCD2DVDMPG
 		private static string[] m_Args;
 
 		private static frmMain mainForm;
-		private const string COMPANYNAME = "Talnenex";
+		internal const string COMPANYNAME = "Talnenex";
 
 		private System.Windows.Forms.Button btnStart;
 		private Crownwood.Magic.Controls.TabControl tabControlMain;
