@@ -870,7 +870,7 @@ Use this is your DVD authoring package supports it.
 				
 				// The XML name is relative to WorkingDirectory, which is the folder in
 				// txtDirectory, so xmlFilename finds it by full path.
-				m_Process.StartInfo.Arguments = "-p -b \"" + f.FullName + "\" -o \"" + ReplaceExt(f.Name,".xml");
+				m_Process.StartInfo.Arguments = "-p -b \"" + f.FullName + "\" -o \"" + ReplaceExt(f.Name,".xml") + "\"";
 				
 				m_Process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				
