@@ -1068,14 +1068,14 @@ Use this is your DVD authoring package supports it.
 				int read = s.Read(seq, offset, seq.Length);
 				if (read > 3)
 				{
-					for (int i = 0; i < seq.Length - 4; i++)
+					for (int i = 0; i < read - 4; i++)
 					{
 						if (seq[i] == 0 && 
 							seq[i + 1] == 0 && 
 							seq[i + 2] == 1 && 
 							seq[i + 3] == 0xb3)
 						{
-							return s.Position - seq.Length + i;
+							return s.Position - read + i;
 						}
 					}
 				}
