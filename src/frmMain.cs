@@ -750,7 +750,6 @@ Use this is your DVD authoring package supports it.
 			SendLogMessage("Starting (S)VCD2DVDMPG: v" + regKey.GetValue("Version", Application.ProductVersion));
 			DateTime StartTime = DateTime.Now;
 			SendLogMessage("Begin time:  " + StartTime.ToLongTimeString());
-			currentStep++;
 			
 			if ( Mode == ExecutionMode.Normal )
 			{
