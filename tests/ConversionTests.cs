@@ -20,8 +20,8 @@ namespace SVCD2DVDMPG.Tests
 			string folder = media.Folder("disc.bin", "disc.cue");
 			string log = Convert(folder, "rbESBIN");
 			Assert.Contains("Ripping SVCD images (step 1 of 4)", log);
-			Assert.Contains("disc_01.mpg\n  Mpeg 2 Program Stream File", log);
 			Assert.Contains("Patching video stream sequence headers (step 4 of 4)", log);
+			Assert.Contains("disc_01_DVD.mpv\n  Mpeg 2 Video File", log);
 			Assert.Contains("Patched 1 headers", log);
 			Assert.Contains("Complete", log);
 			Assert.Equal(new[] { "disc.bin", "disc.cue", "disc_01_DVD.mpa", "disc_01_DVD.mpv" }, Names(folder));
@@ -36,7 +36,9 @@ namespace SVCD2DVDMPG.Tests
 			string folder = media.Folder("disc.bin", "disc.cue");
 			string log = Convert(folder, "rbPSBIN", "cbCleanUp");
 			Assert.Contains("Multipexing elementry streams (step 4 of 5)", log);
-			Assert.Contains("disc_01_DVD.mpg\n  Mpeg 2 Program Stream File", log);
+			// The ripped file's details are read on the UI thread while the run goes on, so only
+			// a kept one is sure to be there.
+			Assert.Contains("disc_01.mpg\n  Mpeg 2 Program Stream File", log);
 			Assert.Contains("48000 Hz", log);
 			Assert.Equal(new[] { "disc.bin", "disc.cue", "disc.xml", "disc_01.mpg", "disc_01_DVD.mpa", "disc_01_DVD.mpg", "disc_01_DVD.mpv" }, Names(folder));
 			Assert.Equal(22, Media.HeaderBytes(Path.Combine(folder, "disc_01_DVD.mpg"))[0]);
