@@ -42,9 +42,11 @@ namespace _S_VCD2DVDMPG
 		
 		private delegate void WriteLogDelegate(string s);
 		private delegate void UpdateDetailsDelegate(FileInfo mpgFile);
+		private delegate void UpdateProgressDelegate(int position, int length);
 		
 		private static UpdateDetailsDelegate CallUpdateDetails = new UpdateDetailsDelegate(UpdateDetails);
 		private static WriteLogDelegate CallWriteLog = new WriteLogDelegate(WriteLog);
+		private static UpdateProgressDelegate CallUpdateProgress = new UpdateProgressDelegate(UpdateProgress);
 		
 		private Thread TExecProcess;
 
@@ -1126,9 +1128,7 @@ Use this is your DVD authoring package supports it.
 				}
 				else if ( rbPatchWholeFile.Checked )
 				{
-					progressBar1.Maximum = (int)s.Length;
-					progressBar1.Value = 0;
-					progressBar1.Visible = true;
+					mainForm.BeginInvoke(CallUpdateProgress, new object[] { 0, (int)s.Length });
 					
 					byte[] buf = new byte[65536];
 					BinaryReader rd = new BinaryReader(s);
@@ -1158,7 +1158,7 @@ Use this is your DVD authoring package supports it.
 									wr.Write((byte)HozRes);
 									NoOfFixedHeaders++;
 									                     
-									progressBar1.Value = (int)s.Position;
+									mainForm.BeginInvoke(CallUpdateProgress, new object[] { (int)s.Position, (int)s.Length });
 								}
 							}
 						}
@@ -1224,6 +1224,16 @@ Use this is your DVD authoring package supports it.
 			mainForm.txtMpgDetails.AppendText(s + "\r\n");
 			mainForm.txtMpgDetails.Focus();
 			mainForm.txtMpgDetails.ScrollToCaret();
+		}
+		
+		/// <summary>
+		/// Runs on the UI thread through BeginInvoke, which owns the progress bar.
+		/// </summary>
+		private static void UpdateProgress(int position, int length)
+		{
+			mainForm.progressBar1.Maximum = length;
+			mainForm.progressBar1.Value = position;
+			mainForm.progressBar1.Visible = true;
 		}
 		
 		/// <summary>

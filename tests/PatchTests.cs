@@ -9,6 +9,7 @@ namespace SVCD2DVDMPG.Tests
 		/// <summary>
 		/// 480 re-patches the .vob files but menu VOBs (names ending 0.vob or ts.vob): the first
 		/// header only, every header (one of them across the 64 KB reads of Entire file), or none.
+		/// The worker thread reaches no control itself.
 		/// </summary>
 		[Theory]
 		[InlineData("rbPatch1stHeader", new[] { 30, 0, 0 }, new[] { 30 })]
@@ -25,6 +26,7 @@ namespace SVCD2DVDMPG.Tests
 
 			using (ProgramRun run = new ProgramRun(false, folder))
 			{
+				run.Driver.CheckCrossThreadCalls();
 				run.Driver.Set("rbHozRes480", "Checked", true);
 				Assert.Contains("*ONLY* want to repatch *.vob files to 480", run.Driver.CloseDialog());
 				run.Driver.Set(patch, "Checked", true);

@@ -95,6 +95,15 @@ namespace SVCD2DVDMPG.Tests
 			main.Invoke(new MethodInvoker(delegate { }));
 		}
 
+		/// <summary>
+		/// As under a debugger: from now on, a control reached from another thread than its own
+		/// throws.
+		/// </summary>
+		public void CheckCrossThreadCalls()
+		{
+			Control.CheckForIllegalCrossThreadCalls = true;
+		}
+
 		public void Click(string control)
 		{
 			main.BeginInvoke(new MethodInvoker(delegate { Field(control).GetType().GetMethod("PerformClick").Invoke(Field(control), null); }));
