@@ -46,6 +46,7 @@ namespace _S_VCD2DVDMPG
 		
 		private static UpdateDetailsDelegate CallUpdateDetails = new UpdateDetailsDelegate(UpdateDetails);
 		private static WriteLogDelegate CallWriteLog = new WriteLogDelegate(WriteLog);
+		private static MethodInvoker CallEndRun = new MethodInvoker(EndRun);
 		private static UpdateProgressDelegate CallUpdateProgress = new UpdateProgressDelegate(UpdateProgress);
 		
 		private Thread TExecProcess;
@@ -788,8 +789,10 @@ Use this is your DVD authoring package supports it.
 			SendLogMessage("\n============ Complete ============");
 			SendLogMessage("\n\n============ Duration: " + diff);
 			
-			// Cleared so the next run starts with an empty list.
+			// Cleared so the next run starts with an empty list, and only then are Settings and
+			// Start given back.
 			baseFilenames2Process.Clear();
+			mainForm.BeginInvoke(CallEndRun);
 		}
 		private AbstractFile[] GetFiles(string filter)
 		{
@@ -799,7 +802,9 @@ Use this is your DVD authoring package supports it.
 			{
 				MessageBox.Show("Directory does not exist: " + txtDirectory.Text, "(S)VCD2DVDMPG Status", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				// Abort raises ThreadAbortException on the worker and ends the whole run, so this
-				// method never returns for a missing folder or with an empty array.
+				// method never returns for a missing folder or with an empty array. Settings and
+				// Start are given back first.
+				mainForm.BeginInvoke(CallEndRun);
 				Thread.CurrentThread.Abort();
 			}
 			
@@ -808,6 +813,7 @@ Use this is your DVD authoring package supports it.
 			if ( files.Length == 0 )
 			{
 				MessageBox.Show("No " + filter + " files in: " + this.txtDirectory.Text, "(S)VCD2DVDMPG Status", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				mainForm.BeginInvoke(CallEndRun);
 				Thread.CurrentThread.Abort();
 			}
 			return files;
@@ -1237,6 +1243,16 @@ Use this is your DVD authoring package supports it.
 		}
 		
 		/// <summary>
+		/// Runs on the UI thread through BeginInvoke when a run ends or stops, so the settings can
+		/// be changed and Start clicked again.
+		/// </summary>
+		private static void EndRun()
+		{
+			mainForm.tabSettings.Enabled = true;
+			mainForm.btnStart.Enabled = true;
+		}
+		
+		/// <summary>
 		/// Runs on the UI thread through BeginInvoke and blocks it until mpgtx -i exits. Standard
 		/// error is shown when standard output is empty.
 		/// </summary>
@@ -1271,6 +1287,7 @@ Use this is your DVD authoring package supports it.
 			WorkingDirectory = this.txtDirectory.Text;
 			
 			tabSettings.Enabled = false;
+			btnStart.Enabled = false;
 			tabControlMain.SelectedTab = tabLog;
 			baseFilenames2Process.Clear();
 			currentStep=0;

@@ -81,6 +81,7 @@ namespace SVCD2DVDMPG.Tests
 			{
 				run.Driver.Click("btnStart");
 				Assert.Equal("(S)VCD2DVDMPG Status: No *.bin files in: " + folder, run.Driver.CloseDialog());
+				run.Driver.WaitFor("tabSettings", "Enabled", true);
 				Assert.DoesNotContain("Demultipexing", run.Driver.WaitForLog("Ripping"));
 			}
 			Assert.Equal(new[] { "clip.mpg" }, Names(folder));
@@ -107,7 +108,12 @@ namespace SVCD2DVDMPG.Tests
 						run.Driver.Set(setting, "Checked", setting != "cbCleanUp");
 				}
 				run.Driver.Click("btnStart");
-				return run.Driver.WaitForLog("============ Duration");
+				// Start waits for the end of the run, which gives back the settings.
+				Assert.Equal(false, run.Driver.Get("btnStart", "Enabled"));
+				string log = run.Driver.WaitForLog("============ Duration");
+				run.Driver.WaitFor("tabSettings", "Enabled", true);
+				Assert.Equal(true, run.Driver.Get("btnStart", "Enabled"));
+				return log;
 			}
 		}
 

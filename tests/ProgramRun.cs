@@ -104,6 +104,14 @@ namespace SVCD2DVDMPG.Tests
 			Control.CheckForIllegalCrossThreadCalls = true;
 		}
 
+		/// <summary>
+		/// Waits until the control's property holds the value.
+		/// </summary>
+		public void WaitFor(string control, string property, object value)
+		{
+			WaitFor(delegate { return value.Equals(Get(control, property)); }, 30);
+		}
+
 		public void Click(string control)
 		{
 			main.BeginInvoke(new MethodInvoker(delegate { Field(control).GetType().GetMethod("PerformClick").Invoke(Field(control), null); }));
