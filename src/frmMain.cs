@@ -1086,6 +1086,9 @@ Use this is your DVD authoring package supports it.
 						}
 					}
 				}
+				// Step back 4 bytes so a start code split across two blocks is found in the next.
+				if (s.Position < s.Length)
+					s.Position -= 4;
 			}
 			
 			return -1;
