@@ -1435,12 +1435,18 @@ Use this is your DVD authoring package supports it.
 			{
 				MessageBox.Show("If this option is chosen when execution starts then it is assumed that you *ONLY* want to repatch *.vob files to 480.\n\n(no menu vobs will be touched)", "(S)VCD2DVDMPG Info", MessageBoxButtons.OK, MessageBoxIcon.Information);
 				// Choosing 480 switches to VOB re-patching only. When 480 is cleared, the else
-				// branch sets Normal again.
+				// branch sets Normal again, with the step count of the In/Out choice.
 				Mode = ExecutionMode.RePatchVOBs;
 				totalSteps = 1;
 			}
 			else
+			{
 				Mode = ExecutionMode.Normal;
+				rbPSBIN_CheckedChanged(null, null);
+				rbPSMPG_CheckedChanged(null, null);
+				rbESMPG_CheckedChanged(null, null);
+				rbESBIN_CheckedChanged(null, null);
+			}
 		}
 
 		private void rbTypeSVCD_CheckedChanged(object sender, System.EventArgs e)
