@@ -9,7 +9,7 @@ namespace SVCD2DVDMPG.Tests
 		/// <summary>
 		/// 480 re-patches the .vob files but menu VOBs (names ending 0.vob or ts.vob): the first
 		/// header only, every header (one of them across the 64 KB reads of Entire file), or none.
-		/// The worker thread reaches no control itself.
+		/// The worker thread changes no control itself.
 		/// </summary>
 		[Theory]
 		[InlineData("rbPatch1stHeader", new[] { 30, 0, 0 }, new[] { 30 })]
