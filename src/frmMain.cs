@@ -87,10 +87,10 @@ namespace _S_VCD2DVDMPG
 		private string WorkingDirectory;
 		
 		/// <summary>
-		/// Despite the field name, this is the current-user hive, so settings are stored per user.
+		/// The current-user hive, so settings are stored per user.
 		/// </summary>
-		private static Microsoft.Win32.RegistryKey regKeyLocalMachine = Microsoft.Win32.Registry.CurrentUser;
-		private Microsoft.Win32.RegistryKey regKey = regKeyLocalMachine.CreateSubKey("SOFTWARE\\" + COMPANYNAME + "\\SVCD2DVDMPG");
+		private static Microsoft.Win32.RegistryKey regKeyCurrentUser = Microsoft.Win32.Registry.CurrentUser;
+		private Microsoft.Win32.RegistryKey regKey = regKeyCurrentUser.CreateSubKey("SOFTWARE\\" + COMPANYNAME + "\\SVCD2DVDMPG");
 		
 		private Crownwood.Magic.Menus.MenuControl menuControl1;
 		private Crownwood.Magic.Menus.MenuCommand menuCommandHelp;
