@@ -941,12 +941,12 @@ Use this is your DVD authoring package supports it.
 		private void Demux()
 		{
 			SendLogMessage("\n******** Demultipexing original mpg files (step " + (++currentStep) + " of " + totalSteps + ")");
-			// This is a literal suffix, not a pattern: m1v for VCD and m2v for SVCD.
-			string VideoFilenameRegEx = "-0.m" + ((vcdType==VCDType.VCD)?"1":"2") + "v";
+			// m1v for VCD and m2v for SVCD.
+			string VideoFilenameSuffix = "-0.m" + ((vcdType==VCDType.VCD)?"1":"2") + "v";
 			foreach ( string filename in baseFilenames2Process )
 			{
-				if ( File.Exists(filename + VideoFilenameRegEx) )
-					File.Delete(filename + VideoFilenameRegEx);
+				if ( File.Exists(filename + VideoFilenameSuffix) )
+					File.Delete(filename + VideoFilenameSuffix);
 				
 				if ( File.Exists(filename + "-0.mp2") )
 					File.Delete(filename + "-0.mp2");
@@ -968,7 +968,7 @@ Use this is your DVD authoring package supports it.
 				m_Process.Start();
 				m_Process.WaitForExit();
 				
-				DiskFile f2 = new DiskFile(filename + VideoFilenameRegEx);
+				DiskFile f2 = new DiskFile(filename + VideoFilenameSuffix);
 				// With the default suffix, "disc_01-0.m2v" becomes "disc_01_DVD.mpv", the name Mux
 				// and PatchHeader look for.
 				string m_newFilename = ReplaceExt(f2.FullName, @"-0\.[^\.]+$", ESVideoSuffix);
