@@ -833,11 +833,11 @@ Use this is your DVD authoring package supports it.
 		{
 			AbstractFile[] files = GetFiles("*.mpg");
 		
-			foreach ( AbstractFile Folder in files )
+			foreach ( AbstractFile f in files )
 			{
-				baseFilenames2Process.Add( ReplaceExt(Folder.FullName,"") );
+				baseFilenames2Process.Add( ReplaceExt(f.FullName,"") );
 				SendLogMessage("\n--- File details:");
-				mainForm.BeginInvoke(CallUpdateDetails, new object[] { new FileInfo(Folder.FullName) });
+				mainForm.BeginInvoke(CallUpdateDetails, new object[] { new FileInfo(f.FullName) });
 			}
 		}
 
