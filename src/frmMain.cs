@@ -990,15 +990,15 @@ Use this is your DVD authoring package supports it.
 			foreach ( string filename in baseFilenames2Process )
 			{
 				// Both files are made to exist before their short names are taken.
-				string Filename = LFN2SFN(filename+".wav");
-				string Filename2 = LFN2SFN(filename+"-0.mp2");
+				string wavFilename = LFN2SFN(filename+".wav");
+				string mp2Filename = LFN2SFN(filename+"-0.mp2");
 				
 				m_Process = new Process();
 				m_Process.StartInfo.FileName =  AppDomain.CurrentDomain.BaseDirectory + "maplay.exe";
 				m_Process.StartInfo.UseShellExecute = false;
 				m_Process.StartInfo.WorkingDirectory = WorkingDirectory;
 				
-				m_Process.StartInfo.Arguments = string.Format("-v -p \"{0}\" \"{1}\"",Filename,Filename2);
+				m_Process.StartInfo.Arguments = string.Format("-v -p \"{0}\" \"{1}\"",wavFilename,mp2Filename);
 
 				m_Process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				if ( _DEBUG )
@@ -1034,8 +1034,8 @@ Use this is your DVD authoring package supports it.
 					File.Delete(filename+".wav");
 				}
 				
-				string Filename3 = LFN2SFN(filename+ESAudioSuffix);
-				string Filename4 = LFN2SFN(filename+"48.wav");
+				string audioESFilename = LFN2SFN(filename+ESAudioSuffix);
+				string wav48Filename = LFN2SFN(filename+"48.wav");
 				
 				m_Process = new Process();
 				m_Process.StartInfo.FileName =  AppDomain.CurrentDomain.BaseDirectory + "mp2enc.exe";
@@ -1043,7 +1043,7 @@ Use this is your DVD authoring package supports it.
 				m_Process.StartInfo.WorkingDirectory = WorkingDirectory;
 				
 				// Encodes the 48 kHz WAV into <base> + ESAudioSuffix, the name Mux reads.
-				m_Process.StartInfo.Arguments = string.Format("-s48 -ms -b224 -p2 \"{0}\" \"{1}\"",Filename4,Filename3);
+				m_Process.StartInfo.Arguments = string.Format("-s48 -ms -b224 -p2 \"{0}\" \"{1}\"",wav48Filename,audioESFilename);
 				
 				m_Process.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
 				if ( _DEBUG )
