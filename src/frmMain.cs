@@ -889,11 +889,11 @@ Use this is your DVD authoring package supports it.
 				m_Process.Start();
 				m_Process.WaitForExit();
 				
-				DiskFile f1 = new DiskFile(xmlFilename);
+				DiskFile xmlFile = new DiskFile(xmlFilename);
 				
 				StreamReader rdr=null;
 				
-				using (rdr = new StreamReader(f1.OpenRead()))
+				using (rdr = new StreamReader(xmlFile.OpenRead()))
 				{
 					string buffer = rdr.ReadToEnd();
 					rdr.Close();
@@ -933,7 +933,7 @@ Use this is your DVD authoring package supports it.
 				
 				if ( cbCleanUp.Checked )
 				{
-					f1.Delete();
+					xmlFile.Delete();
 				}
 			}
 		}
@@ -968,13 +968,13 @@ Use this is your DVD authoring package supports it.
 				m_Process.Start();
 				m_Process.WaitForExit();
 				
-				DiskFile f2 = new DiskFile(filename + VideoFilenameSuffix);
+				DiskFile videoFile = new DiskFile(filename + VideoFilenameSuffix);
 				// With the default suffix, "disc_01-0.m2v" becomes "disc_01_DVD.mpv", the name Mux
 				// and PatchHeader look for.
-				string m_newFilename = ReplaceExt(f2.FullName, @"-0\.[^\.]+$", ESVideoSuffix);
+				string m_newFilename = ReplaceExt(videoFile.FullName, @"-0\.[^\.]+$", ESVideoSuffix);
 				if ( File.Exists(m_newFilename))
 					File.Delete(m_newFilename);
-				f2.Name = m_newFilename.Substring(m_newFilename.LastIndexOf(@"\")+1);
+				videoFile.Name = m_newFilename.Substring(m_newFilename.LastIndexOf(@"\")+1);
 				
 				// Only an .mpg ripped from a BIN image is removed, so a source MPEG stays.
 				if ( cbCleanUp.Checked && sourceType == SourceType.BIN && File.Exists(filename + ".mpg") )
@@ -1146,13 +1146,13 @@ Use this is your DVD authoring package supports it.
 					// Stops with fewer than 4 bytes left, since a start code needs 4.
 					while ((s.Position < (s.Length-4)) )
 					{
-						long start1 = s.Position;
+						long readStart = s.Position;
 						int read = rd.Read(buf, 0, buf.Length);
 						
 						// This is the position right after the read. The write below moves the
 						// shared stream, so the next chunk is placed from this value and not from
 						// Position.
-						long start2 = s.Position;
+						long readEnd = s.Position;
 						if (read > 4)
 						{
 							for (int i = 0; i < read - 4; i++)
@@ -1163,7 +1163,7 @@ Use this is your DVD authoring package supports it.
 									buf[i + 3] == 0xb3)
 								{
 									// Offset 4 past the match is the first byte after 00 00 01 B3.
-									s.Seek(start1 + i + 4, SeekOrigin.Begin);
+									s.Seek(readStart + i + 4, SeekOrigin.Begin);
 									wr.Write((byte)HozRes);
 									NoOfFixedHeaders++;
 									                     
@@ -1174,7 +1174,7 @@ Use this is your DVD authoring package supports it.
 						// Step back 4 bytes so a start code split across two reads is found in the
 						// next chunk. For example, after reading bytes 0..65535 the next read
 						// starts at 65532.
-						s.Position = start2-4;
+						s.Position = readEnd-4;
 					}
 				}
 				s.Close();
