@@ -919,15 +919,15 @@ Use this is your DVD authoring package supports it.
 						// TrimStart removes any leading a, v, s, e or q characters, not the prefix
 						// as a whole. "avseq01.mpg" gives "01.mpg", so "disc.bin" yields
 						// "disc_01.mpg".
-						string m_newFilename = ReplaceExt(f.FullName,"_" + src.TrimStart("avseq".ToCharArray()));
+						string newFilename = ReplaceExt(f.FullName,"_" + src.TrimStart("avseq".ToCharArray()));
 						// Any file already at the target name is removed before the rename.
-						if ( File.Exists(m_newFilename))
-							File.Delete(m_newFilename);
-						fSrc.Name = m_newFilename.Substring(m_newFilename.LastIndexOf(@"\")+1);
+						if ( File.Exists(newFilename))
+							File.Delete(newFilename);
+						fSrc.Name = newFilename.Substring(newFilename.LastIndexOf(@"\")+1);
 						
 						baseFilenames2Process.Add(ReplaceExt(fSrc.FullName,""));
 						SendLogMessage("\n--- File details:");
-						mainForm.BeginInvoke(CallUpdateDetails, new object[] { new FileInfo(m_newFilename) });
+						mainForm.BeginInvoke(CallUpdateDetails, new object[] { new FileInfo(newFilename) });
 					}
 				}
 				
@@ -971,10 +971,10 @@ Use this is your DVD authoring package supports it.
 				DiskFile videoFile = new DiskFile(filename + VideoFilenameSuffix);
 				// With the default suffix, "disc_01-0.m2v" becomes "disc_01_DVD.mpv", the name Mux
 				// and PatchHeader look for.
-				string m_newFilename = ReplaceExt(videoFile.FullName, @"-0\.[^\.]+$", ESVideoSuffix);
-				if ( File.Exists(m_newFilename))
-					File.Delete(m_newFilename);
-				videoFile.Name = m_newFilename.Substring(m_newFilename.LastIndexOf(@"\")+1);
+				string newFilename = ReplaceExt(videoFile.FullName, @"-0\.[^\.]+$", ESVideoSuffix);
+				if ( File.Exists(newFilename))
+					File.Delete(newFilename);
+				videoFile.Name = newFilename.Substring(newFilename.LastIndexOf(@"\")+1);
 				
 				// Only an .mpg ripped from a BIN image is removed, so a source MPEG stays.
 				if ( cbCleanUp.Checked && sourceType == SourceType.BIN && File.Exists(filename + ".mpg") )
