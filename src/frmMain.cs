@@ -891,9 +891,7 @@ Use this is your DVD authoring package supports it.
 				
 				DiskFile xmlFile = new DiskFile(xmlFilename);
 				
-				StreamReader rdr=null;
-				
-				using (rdr = new StreamReader(xmlFile.OpenRead()))
+				using (StreamReader rdr = new StreamReader(xmlFile.OpenRead()))
 				{
 					string buffer = rdr.ReadToEnd();
 					rdr.Close();
@@ -1069,10 +1067,9 @@ Use this is your DVD authoring package supports it.
 		{
 			byte[] seq = new byte[1024];
 
-			int offset = 0;
 			while (s.Position < s.Length)
 			{
-				int read = s.Read(seq, offset, seq.Length);
+				int read = s.Read(seq, 0, seq.Length);
 				if (read > 3)
 				{
 					for (int i = 0; i < read - 4; i++)
