@@ -1392,8 +1392,8 @@ Use this is your DVD authoring package supports it.
 							+ ((sourceType==SourceType.BIN)?("BIN("):("MPG ("))
 							+ ((vcdType==VCDType.VCD)?("VCD)"):("SVCD)"));
 
-			statusBar1.Panels[0].Text = Input;
-			statusBar1.Panels[1].Text = Output;
+			statusBarPanelInput.Text = Input;
+			statusBarPanelOutput.Text = Output;
 		}
 
 		private void menuCommandHelpAbout_Click(object sender, System.EventArgs e)
